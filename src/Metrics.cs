@@ -72,7 +72,7 @@ namespace ImpartialAssessment
         }
 
         /// <summary>
-        /// x multiplies both bar width and bar height, and each level gets x·3 pixels. At x=1, the
+        /// x multiplies the bar width only, and each level gets x·3 pixels. At x=1, the
         /// 256 levels need 30 + 768 pixels of width.
         /// </summary>
         public static Image draw_histogram(int H, int W, Point[] YUV, int x)
@@ -100,7 +100,7 @@ namespace ImpartialAssessment
 
 
             int max_str = YUV[0].Y;
-            for (int i = 0; i < 255; i++)
+            for (int i = 0; i < 256; i++)
             {
                 max_str = Math.Max(max_str, YUV[i].Y);
             }
@@ -122,7 +122,7 @@ namespace ImpartialAssessment
                     g.DrawString(number.ToString(), f, Brushes.Black, H_OFFSET - 20 + number * x * zoomX, V_OFFSET + 10);
                 }
 
-                int height_sq = (int)(x * YUV[number].Y * proportion);
+                int height_sq = (int)(YUV[number].Y * proportion);
                 if (YUV[number].Y * proportion < height_sq)
                 {
                     height_sq--;
@@ -313,8 +313,7 @@ namespace ImpartialAssessment
                 mtr[1].Add(mtr1);
                 mtr[2].Add(mtr2);
 
-                // Messages are appended with no separator, so they run together in the box.
-                tb.Text = tb.Text + "Frames "+ k + " successfull finished";
+                tb.Text = tb.Text + "Frames "+ k + " successfull finished" + Environment.NewLine;
             }
             List<P>[,] res = new List<P>[3, 3];
             res[0, 0] = new List<P>();
@@ -441,7 +440,7 @@ namespace ImpartialAssessment
         {
             pn.Refresh();
             Font f = new Font("Courier New", 9, FontStyle.Regular);
-            e.Graphics.DrawLine(new Pen(Color.Green), 40 + x, 0, 40 + x, pn.Height);
+            e.Graphics.DrawLine(new Pen(Color.Green), x, 0, x, pn.Height);
             e.Graphics.DrawString(Convert.ToString((x - 40) / k), f, Brushes.Green, x, 0);
         }
     }
