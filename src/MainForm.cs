@@ -37,8 +37,8 @@ namespace ImpartialAssessment
             tabs.TabPages.Add(sequences);
             Controls.Add(tabs);
 
-            AddButton(framesPage, "Original frame...", 8, 8, delegate { Load(0); });
-            AddButton(framesPage, "Encoded frame...", 136, 8, delegate { Load(1); });
+            AddButton(framesPage, "Original frame...", 8, 8, delegate { LoadFrame(0); });
+            AddButton(framesPage, "Encoded frame...", 136, 8, delegate { LoadFrame(1); });
             AddLabel(framesPage, "Zoom", 270, 12);
             AddNumber(framesPage, zoomBox, 310, 8, 4, 1);
             zoomBox.ValueChanged += delegate { ShowHistograms(); };
@@ -125,7 +125,7 @@ namespace ImpartialAssessment
             parent.Controls.Add(box);
         }
 
-        void Load(int frame)
+        void LoadFrame(int frame)
         {
             OpenFileDialog dialog = new OpenFileDialog();
             if (dialog.ShowDialog() == DialogResult.OK)
