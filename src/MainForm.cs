@@ -197,7 +197,7 @@ namespace ImpartialAssessment
             {
                 using (Graphics g = chart.CreateGraphics())
                 {
-                    Imp.m_move(chart, (chart.Width - 30) / result[0, 0].Count, e.X, new PaintEventArgs(g, chart.ClientRectangle));
+                    Imp.m_move(chart, (chart.Width - 30) * 1.0 / result[0, 0].Count, e.X, new PaintEventArgs(g, chart.ClientRectangle));
                 }
             }
         }

@@ -32,8 +32,8 @@ namespace ImpartialAssessment
                     Color RGB = scrn.GetPixel(x, y);
                     // The luma weights sum to 1, so y stays within 0..255 and fractions are
                     // dropped. For example, pure red (255,0,0) gives 0.299·255 = 76.245, stored as
-                    // 76.
-                    temp.y = (int)(0.299 * RGB.R + 0.587 * RGB.G + 0.114 * RGB.B);
+                    // 76. The sum is taken in thousandths, so that a gray level keeps its value.
+                    temp.y = (299 * RGB.R + 587 * RGB.G + 114 * RGB.B) / 1000;
                     // u and v can be negative. The metrics and histogram shown read only y.
                     temp.u = (int)(-0.14713 * RGB.R - 0.28886 * RGB.G + 0.436 * RGB.B);
                     temp.v = (int)(0.615 * RGB.R - 0.51499 * RGB.G - 0.10001 * RGB.B);
@@ -387,13 +387,18 @@ namespace ImpartialAssessment
                 max = Math.Max(Math.Abs(P[pn, mtr][i].y), max);
             }
             // Rounding to two places keeps the top axis label short. The scale is derived from
-            // this rounded value, so the curve lines up with the label.
+            // this rounded value, so the curve lines up with the label. A series that rounds to 0,
+            // such as the supremum of identical frames, is drawn on its axis with a scale of 1.
             max = Math.Round(max, 2);
+            if (max == 0)
+            {
+                max = 1;
+            }
             double proportion = (V_OFFSET - 5) * 1.0 / max;
 
-            // zoomX is the number of horizontal pixels per frame. 30 pixels of the width are
-            // reserved.
-            double zoomX = (W - 30) / P[pn, mtr].Count;
+            // zoomX is the number of horizontal pixels per frame, less than 1 when there are more
+            // frames than pixels. 30 pixels of the width are reserved.
+            double zoomX = (W - 30) * 1.0 / P[pn, mtr].Count;
 
             pn1 = new Pen(Color.Gray, 1);
             Font f = new Font("Courier New", 9, FontStyle.Regular);
@@ -436,12 +441,12 @@ namespace ImpartialAssessment
         /// k is the number of pixels per frame, and x is the mouse position in pixels. Refresh
         /// erases the previous marker before the new one is drawn.
         /// </summary>
-        public static void m_move(Panel pn, int k, int x, PaintEventArgs e)
+        public static void m_move(Panel pn, double k, int x, PaintEventArgs e)
         {
             pn.Refresh();
             Font f = new Font("Courier New", 9, FontStyle.Regular);
             e.Graphics.DrawLine(new Pen(Color.Green), x, 0, x, pn.Height);
-            e.Graphics.DrawString(Convert.ToString((x - 40) / k), f, Brushes.Green, x, 0);
+            e.Graphics.DrawString(Convert.ToString((int)((x - 40) / k)), f, Brushes.Green, x, 0);
         }
     }
 }

@@ -33,6 +33,7 @@ namespace ImpartialAssessment
             Assert.Equal(2, hist[76].Y);
             Assert.Equal(1, hist[0].Y);
             Assert.Equal(1, hist[149].Y);
+            Assert.Equal(1, Imp.histogram(Imp.toYUV(Gray(101)), 1, 1)[101].Y);
         }
 
         [Fact]
@@ -99,20 +100,25 @@ namespace ImpartialAssessment
             Assert.Equal("Frames 0 successfull finished" + Environment.NewLine + "Frames 1 successfull finished" + Environment.NewLine, tb.Text);
         }
 
-        [Fact]
-        public void PaintMetrics_MeanDifferenceHasZeroAxisAtMidHeight()
+        // One series of frame values at [codec, metric] of an otherwise empty result.
+        static List<Imp.P>[,] Series(int codec, int metric, params double[] values)
         {
             List<Imp.P>[,] res = new List<Imp.P>[3, 3];
-            res[2, 1] = new List<Imp.P>();
-            double[] values = { 2, -2, 2 };
+            res[codec, metric] = new List<Imp.P>();
             for (int i = 0; i < values.Length; i++)
             {
                 Imp.P point;
                 point.x = i;
                 point.y = values[i];
-                res[2, 1].Add(point);
+                res[codec, metric].Add(point);
             }
-            Bitmap img = (Bitmap)Imp.paint_metrics(200, 330, res, 2, 1);
+            return res;
+        }
+
+        [Fact]
+        public void PaintMetrics_MeanDifferenceHasZeroAxisAtMidHeight()
+        {
+            Bitmap img = (Bitmap)Imp.paint_metrics(200, 330, Series(2, 1, 2, -2, 2), 2, 1);
             Assert.Equal(new Size(330, 200), img.Size);
             Assert.Equal(Color.Black.ToArgb(), img.GetPixel(329, 100).ToArgb());
             bool redBelow = false, redAbove = false;
@@ -131,6 +137,22 @@ namespace ImpartialAssessment
         }
 
         [Fact]
+        public void PaintMetrics_MoreFramesThanPixelsAndAllZeroSeries()
+        {
+            double[] ones = new double[400];
+            for (int i = 0; i < ones.Length; i++)
+            {
+                ones[i] = 1;
+            }
+            // 300 pixels for 400 frames: the curve at the top of the plot still runs across it.
+            Bitmap img = (Bitmap)Imp.paint_metrics(200, 330, Series(0, 0, ones), 0, 0);
+            Assert.Equal(Color.Red.ToArgb(), img.GetPixel(200, 5).ToArgb());
+            // Identical frames give a supremum of 0 each: the curve lies on the zero axis.
+            img = (Bitmap)Imp.paint_metrics(200, 330, Series(0, 0, 0, 0, 0), 0, 0);
+            Assert.Equal(Color.Red.ToArgb(), img.GetPixel(200, 170).ToArgb());
+        }
+
+        [Fact]
         public void MMove_DrawsMarkerUnderTheMouse()
         {
             Panel pn = new Panel();
@@ -142,6 +164,12 @@ namespace ImpartialAssessment
             }
             Assert.Equal(Color.Green.ToArgb(), bmp.GetPixel(100, 50).ToArgb());
             Assert.NotEqual(Color.Green.ToArgb(), bmp.GetPixel(140, 50).ToArgb());
+            // Fewer pixels than frames, as the main window passes for a long sequence.
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                Imp.m_move(pn, 0.5, 150, new PaintEventArgs(g, pn.ClientRectangle));
+            }
+            Assert.Equal(Color.Green.ToArgb(), bmp.GetPixel(150, 50).ToArgb());
         }
     }
 }
