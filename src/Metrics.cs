@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -53,7 +52,7 @@ namespace ImpartialAssessment
             Point[] temp = new Point[256];
             for (int i = 0; i < 256; i++)
             {
-                temp[i]=new Point(i,(int)0);
+                temp[i]=new Point(i,0);
             }
 
             for (int x = 0; x < width; x++)
@@ -80,7 +79,7 @@ namespace ImpartialAssessment
             int H_OFFSET = 30;
             int V_OFFSET = H - 30;
             Bitmap temp = new Bitmap(W, H);
-            Graphics g = Graphics.FromImage((Image)temp);
+            Graphics g = Graphics.FromImage(temp);
             Pen pn = new Pen(Color.Black, 1);
 
             g.DrawLine(pn, H_OFFSET, 0, H_OFFSET, H);
@@ -165,7 +164,7 @@ namespace ImpartialAssessment
                 {
                     for (int y = 0; y < heigth; y++)
                     {
-                        int diff = Convert.ToInt32(Math.Abs(YUV0[x, y].y - YUV1[x, y].y));
+                        int diff = Math.Abs(YUV0[x, y].y - YUV1[x, y].y);
                         int ex = k * diff;
                         if (ex > 255)
                         {
@@ -186,7 +185,7 @@ namespace ImpartialAssessment
 
                 mtr.AverageOfDistribution = temp / (width * heigth);
 
-                temp2 = temp2 * 1.0 / (width * heigth);
+                temp2 = temp2 / (width * heigth);
                 // A zero mean squared error would make the logarithm infinite, so identical frames
                 // get a fixed 100 dB. For example, an MSE of 4 gives 20·log10(255/2) ≈ 42.1 dB.
                 if (temp2 > 0)
@@ -218,7 +217,7 @@ namespace ImpartialAssessment
             mtr[0]=new List<Metrics>();
             mtr[1]=new List<Metrics>();
             mtr[2]=new List<Metrics>();
-            int count = full.Count();
+            int count = full.Count;
             tb.Text = "";
             for (int k = 0; k < count; k++)
             {
@@ -253,9 +252,9 @@ namespace ImpartialAssessment
                 {
                     for (int y = 0; y < heigth; y++)
                     {
-                        int diff0 = Convert.ToInt32(Math.Abs(YUV0[x, y].y - YUV1[x, y].y));
-                        int diff1 = Convert.ToInt32(Math.Abs(YUV0[x, y].y - YUV2[x, y].y));
-                        int diff2 = Convert.ToInt32(Math.Abs(YUV0[x, y].y - YUV3[x, y].y));
+                        int diff0 = Math.Abs(YUV0[x, y].y - YUV1[x, y].y);
+                        int diff1 = Math.Abs(YUV0[x, y].y - YUV2[x, y].y);
+                        int diff2 = Math.Abs(YUV0[x, y].y - YUV3[x, y].y);
 
                         temp += YUV0[x, y].y - YUV1[x, y].y;
                         temp2 += Math.Pow(YUV0[x, y].y - YUV1[x, y].y, 2);
@@ -279,7 +278,7 @@ namespace ImpartialAssessment
 
 
 
-                temp2 = temp2 * 1.0 / (width * heigth);
+                temp2 = temp2 / (width * heigth);
                 if (temp2 > 0)
                 {
                     mtr0.PSNR = 20 * Math.Log10(255 / Math.Sqrt(temp2));
@@ -289,7 +288,7 @@ namespace ImpartialAssessment
                     mtr0.PSNR = 100;
                 }
 
-                temp2_1 = temp2_1 * 1.0 / (width * heigth);
+                temp2_1 = temp2_1 / (width * heigth);
                 if (temp2_1 > 0)
                 {
                     mtr1.PSNR = 20 * Math.Log10(255 / Math.Sqrt(temp2_1));
@@ -299,7 +298,7 @@ namespace ImpartialAssessment
                     mtr1.PSNR = 100;
                 }
 
-                temp2_2 = temp2_2 * 1.0 / (width * heigth);
+                temp2_2 = temp2_2 / (width * heigth);
                 if (temp2_2 > 0)
                 {
                     mtr2.PSNR = 20 * Math.Log10(255 / Math.Sqrt(temp2_2));
@@ -362,7 +361,7 @@ namespace ImpartialAssessment
         public static Image paint_metrics(int H, int W, List<P>[,] P, int pn, int mtr)
         {
             Bitmap temp = new Bitmap(W, H);
-            Graphics g = Graphics.FromImage((Image)temp);
+            Graphics g = Graphics.FromImage(temp);
             //основное окно графика
             int H_OFFSET = 40;
             int V_OFFSET = H - 30;
