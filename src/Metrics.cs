@@ -60,10 +60,6 @@ namespace ImpartialAssessment
                 for (int y = 0; y < heigth; y++)
                 {
                     int i = YUV[x, y].y;
-                    if (i > YUV[x, y].y)
-                    {
-                        i--;
-                    }
                     temp[i].Y += 1;
                 }
             }
