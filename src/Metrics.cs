@@ -94,18 +94,13 @@ namespace ImpartialAssessment
             Font f = new Font("Courier New", 9, FontStyle.Regular);
 
 
-            int max_str = YUV[0].Y;
-            for (int i = 0; i < 256; i++)
-            {
-                max_str = Math.Max(max_str, YUV[i].Y);
-            }
             // Ten grid lines are drawn. Their labels use integer division, so a maximum of 1234 is
             // labelled 123, 246 and so on, up to 1230.
             int V_OFF = V_OFFSET / 10;
             for (int i = 1; i < 11; i++)
             {
                 g.DrawLine(new Pen(Color.LightGray), 0, V_OFFSET - 2 - V_OFF * i, W, V_OFFSET - 2 - V_OFF * i);
-                g.DrawString(Convert.ToString(max_str / 10 * i), f, Brushes.Black, 0, V_OFFSET - 2 - V_OFF * i);
+                g.DrawString(Convert.ToString(max / 10 * i), f, Brushes.Black, 0, V_OFFSET - 2 - V_OFF * i);
             }
 
             for (int number = 0; number < 256; number++)
