@@ -368,8 +368,6 @@ namespace ImpartialAssessment
             g.DrawLine(pn1, H_OFFSET, 0, H_OFFSET, H);
             g.DrawLine(pn1, 0, V_OFFSET, W, V_OFFSET);
 
-            pn1 = new Pen(Color.Black, 1);
-
             //преобразования на оси ординат
             double max = Math.Abs(P[pn, mtr][0].y);
             for (int i = 0; i < P[pn, mtr].Count; i++)
@@ -390,7 +388,6 @@ namespace ImpartialAssessment
             // frames than pixels. 30 pixels of the width are reserved.
             double zoomX = (W - 30) * 1.0 / P[pn, mtr].Count;
 
-            pn1 = new Pen(Color.Gray, 1);
             Font f = new Font("Courier New", 9, FontStyle.Regular);
 
             g.DrawString("0", f, Brushes.Black, H_OFFSET - 25, V_OFFSET);
